@@ -480,9 +480,10 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                     ControlAddInEvent(1, ec.GetData());
                 }
             }
-            // Sent even when the dialog is cancelled. Unlike a drop, browsing does not clear
-            // currCategoryCode.
+            // Sent even when the dialog is cancelled. As after a drop, the category code is
+            // cleared.
             ControlAddInEvent(1, new AddInEventHelper("FileCopyCompleted").GetData());
+            currCategoryCode = string.Empty;
         }
         #endregion
 
@@ -651,34 +652,19 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
             // The copy is skipped when source and target equal those of the last completed copy. A
             // missing target directory is created first, and a failure there ends the copy with a
             // message.
-            var buffer = new byte[1024 * 1024];
-            using (FileStream inFile = new FileStream(fromFilename, FileMode.Open, FileAccess.Read))
+            string outputDir = Path.GetDirectoryName(toFilename);
+            try
             {
-                string outputDir = Path.GetDirectoryName(toFilename);
-                try
-                {
-                    if (!Directory.Exists(outputDir)) Directory.CreateDirectory(outputDir);
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show(ex.Message);
-                    return;
-                }
-                long length = inFile.Length;
-                // FileMode.CreateNew throws if the target already exists, so callers remove old
-                // copies first.
-                using (FileStream outFile = new FileStream(toFilename, FileMode.CreateNew, FileAccess.Write))
-                {
-                    long progress = 0;
-                    int bytesRead = 0;
-                    while ((bytesRead = inFile.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        progress += bytesRead;
-                        double percentage = (progress * 100.0) / length;
-                        outFile.Write(buffer, 0, bytesRead);
-                    }
-                }
+                if (!Directory.Exists(outputDir)) Directory.CreateDirectory(outputDir);
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            // FileMode.CreateNew throws if the target already exists, so callers remove old
+            // copies first.
+            new FileCopier(fromFilename, toFilename).Copy();
 
             // Recorded only after a complete copy, so a failed copy is not treated as a repeat on
             // the next call.

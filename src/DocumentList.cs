@@ -136,6 +136,9 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                     contextMenuStrip.Items.Add(tss);
                 }
             }
+            // After the host's actions, List and Details switch the view.
+            contextMenuStrip.Items.Add("List", null, menuItemList_Click);
+            contextMenuStrip.Items.Add("Details", null, menuItemDetails_Click);
 
             // Set up columns
             foreach (XmlNode cn in command._paramNode.SelectNodes("columns/column"))

@@ -107,5 +107,20 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
                 Assert.Equal("D001", (string)pane.Events[0].Element("DocumentNo"));
             }
         }
+
+        [Fact]
+        public void MenuSwitchesBetweenListAndDetailsView()
+        {
+            using (Pane pane = Loaded())
+            {
+                ToolStripItemCollection items = Menu(pane).Items;
+                Assert.Equal(new[] { "List", "Details" }, items.Cast<ToolStripItem>().Skip(3).Select(i => i.Text));
+
+                items[3].PerformClick();
+                Assert.Equal(View.List, pane.List.View);
+                items[4].PerformClick();
+                Assert.Equal(View.Details, pane.List.View);
+            }
+        }
     }
 }
