@@ -72,6 +72,9 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
             {
                 pane.Send(MessageTests.SetInfo, CopyFile("CopyFile", chosen, Path.Combine(folder, "c.txt"), "CAT2"));
 
+                // Mono's file dialog opens in the folder it used last, and hangs on closing while
+                // it makes thumbnails of the images there: it opens in the test's folder instead.
+                typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", folder });
                 Pane.OnNextDialog(dialog =>
                 {
                     // The second ComboBox of the dialog is the file name.
