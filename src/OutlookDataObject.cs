@@ -57,8 +57,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                     string[] filenames = new string[BitConverter.ToInt32(descriptor, 0)];
                     for (int i = 0; i < filenames.Length; i++)
                     {
-                        string filename = Encoding.Unicode.GetString(descriptor, 4 + i * FileDescriptorSize + FileNameOffset, FileNameLength * 2);
-                        filenames[i] = filename.Substring(0, filename.IndexOf('\0') < 0 ? filename.Length : filename.IndexOf('\0'));
+                        filenames[i] = Encoding.Unicode.GetString(descriptor, 4 + i * FileDescriptorSize + FileNameOffset, FileNameLength * 2).Split('\0')[0];
                     }
                     return filenames;
 

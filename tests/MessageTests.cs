@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using Xunit;
 
 namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
