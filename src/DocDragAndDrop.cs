@@ -202,9 +202,9 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                 try
                 {
                     var tsi = newMenuStrip.Items.Add(rk.Description);
-                    tsi.Image = shellNew.GetIcon(rk.GetExtension()).ToBitmap();
                     tsi.Tag = rk;
                     tsi.Click += tsi_Click; 
+                    tsi.Image = shellNew.GetIcon(rk.GetExtension()).ToBitmap();
                 }
                 catch (Exception)
                 {
@@ -316,9 +316,10 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                     //Get the stream associated with the file
                     MemoryStream filestream = filestreams[i];
 
-                    FileStream outputStream = File.Create(filepath);
-                    filestream.WriteTo(outputStream);
-                    outputStream.Close();
+                    using (FileStream outputStream = File.Create(filepath))
+                    {
+                        filestream.WriteTo(outputStream);
+                    }
 
                     AddInEventHelper ec = new AddInEventHelper("CopyFileStarting");
                     ec.SetParameter("FullFilename", filepath);
@@ -532,13 +533,14 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
 
                     case "MoveFile":
                         string fromFilename = nc.GetParamString("fromFilename");
-                        CopyFile(fromFilename,
+                        bool copied = CopyFile(fromFilename,
                                  nc.GetParamString("toFilename"));
                         currCategoryCode = nc.GetParamString("categoryCode");
                         try
                         {
-                            // A failed delete is ignored and the source stays in place.
-                            File.Delete(fromFilename);
+                            // The source is deleted only after this command copied it. A failed
+                            // delete is ignored and the source stays in place.
+                            if (copied) File.Delete(fromFilename);
                         }
                         catch { }
                         break;
@@ -642,12 +644,13 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
         /// </summary>
         /// <param name="fromFilename">Source filename</param>
         /// <param name="toFilename">Destination file name</param>
-        private void CopyFile(string fromFilename, string toFilename)
+        /// <returns>True when the file was copied, false when the copy was skipped or the folder could not be made</returns>
+        private bool CopyFile(string fromFilename, string toFilename)
         {
             // Check if we are trying to move same file repeatedly. This is always on second attempt and can ruin the moving of the file.
             // This should never be the case although NAV "bug"
             if (prevFromFilename == fromFilename && prevToFilename == toFilename)
-                return;
+                return false;
 
             // The copy is skipped when source and target equal those of the last completed copy. A
             // missing target directory is created first, and a failure there ends the copy with a
@@ -660,7 +663,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return;
+                return false;
             }
             // FileMode.CreateNew throws if the target already exists, so callers remove old
             // copies first.
@@ -670,6 +673,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
             // the next call.
             prevFromFilename = fromFilename;
             prevToFilename = toFilename;
+            return true;
         }
         #endregion
 

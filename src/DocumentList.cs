@@ -101,8 +101,11 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
 
             //Clean up default listview column layout
             this.Clear();
-            // Clear removes both items and columns. contextMenuStrip exists only after the first
-            // ConfigureList, and the right-click and Apps-key handlers rely on it.
+            // Clear removes both items and columns, so the next document data is loaded even when
+            // it is unchanged. The menu is made here, and the right-click and Apps-key handlers
+            // show none before the first ConfigureList.
+            oldDocumentsXml = string.Empty;
+            contextMenuStrip?.Dispose();
             contextMenuStrip = new ContextMenuStrip();
 
             // Set contextmenu
@@ -253,7 +256,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                 Rectangle rec = SelectedItems[0].Bounds;
                 var p = new Point(rec.Left + (int)Math.Round(rec.Width / 2f)
                     , rec.Top + (int)Math.Round(rec.Height / 2f));
-                contextMenuStrip.Show(this, p);
+                contextMenuStrip?.Show(this, p);
             }
         }
 
@@ -278,7 +281,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
         private void listView_MouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right)
-                contextMenuStrip.Show((Control)sender, e.Location);
+                contextMenuStrip?.Show((Control)sender, e.Location);
         }
 
         /// <summary>
@@ -350,6 +353,8 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                 // Centres the icon vertically at a fixed x of 4, inside the first column.
                 int top = e.Bounds.Top + ((e.Bounds.Height - fileTypeImg.Height) / 2);
                 e.Graphics.DrawImageUnscaled(fileTypeImg, 4, top);
+                // The image list hands out a new copy on each read.
+                fileTypeImg.Dispose();
             }
             // In Details view DrawSubItem draws the text of every column, including the first.
             if (View != View.Details)

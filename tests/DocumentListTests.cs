@@ -61,7 +61,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
         }
 
         [Fact]
-        public void IdenticalSetupAndContentInALaterMessageKeepTheList()
+        public void IdenticalSetupAndContentKeepTheListAndAChangedSetupReloadsIt()
         {
             using (Pane pane = Loaded())
             {
@@ -70,6 +70,9 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
                 pane.Send(Setup, Content, "<Command Name=\"GetVersion\"/>");
 
                 Assert.Same(item, pane.List.Items["D001"]);
+
+                pane.Send(Setup.Replace("<width>80</width>", "<width>90</width>"), Content);
+                Assert.Equal(2, pane.List.Items.Count);
             }
         }
 

@@ -97,7 +97,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
         }
 
         [Fact]
-        public void CopyFileMakesTheFolderSkipsAnImmediateRepeatAndMoveFileRemovesTheSource()
+        public void CopyFileMakesTheFolderSkipsAnImmediateRepeatAndMoveFileRemovesOnlyACopiedSource()
         {
             string source = NewFile("source.txt", "source");
             string target = Path.Combine(folder, "new", "sub", "target.txt");
@@ -109,6 +109,8 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav.Tests
                 File.Delete(target);
                 pane.Send(CopyFile("CopyFile", source, target, "B"));
                 Assert.False(File.Exists(target));
+                pane.Send(CopyFile("MoveFile", source, target, "B"));
+                Assert.True(File.Exists(source));
 
                 string moved = Path.Combine(folder, "moved.txt");
                 pane.Send(CopyFile("MoveFile", source, moved, "C"));
