@@ -124,10 +124,8 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                     {
                         try
                         {
-                            Image image = null;
                             // An unknown image name gives no image, and errors here are swallowed.
-                            image = (Image)Resource1.ResourceManager.GetObject(img);
-                            tsi.Image = image;
+                            tsi.Image = (Image)Resource1.ResourceManager.GetObject(img);
                         }
                         catch { }
                     }
@@ -135,8 +133,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                 }
                 else
                 {
-                    var tss = new ToolStripSeparator();
-                    contextMenuStrip.Items.Add(tss);
+                    contextMenuStrip.Items.Add(new ToolStripSeparator());
                 }
             }
             // After the host's actions, List and Details switch the view.
