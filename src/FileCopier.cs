@@ -70,7 +70,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
                         // For example, in a 2,621,440-byte file the first 1,048,576-byte block
                         // gives 40. An empty file never enters the loop, so no progress event is
                         // raised.
-                        double percentage = (double)totalBytes * 100.0 / fileLength;
+                        double percentage = totalBytes * 100.0 / fileLength;
 
                         dest.Write(buffer, 0, currentBlockSize);
 
