@@ -12,7 +12,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
         private XmlDocument doc;
 
         /// <summary>
-        /// Creates a new instance of EventHelper with the specified command
+        /// Creates a new instance of AddInEventHelper with the specified command
         /// </summary>
         /// <param name="command">NAV Command</param>
         public AddInEventHelper(string command)
