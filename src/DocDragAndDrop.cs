@@ -87,7 +87,7 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
         public int Height = 220;
 
         /// <summary>
-        /// A list of commands processed in setNAVCommand.
+        /// A list of commands processed in Value.
         /// </summary>
         private List<string> prevCommands = new List<string>();
 
