@@ -685,14 +685,12 @@ namespace Dalrodex.DocumentCapture.Dynamics.Nav
         private string RemoveIlligalXMLChars(string text)
         {
             string s = string.Empty;
-            string token = text;
-            for (int i = 0; i < token.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                char c = token[i];
+                char c = text[i];
 
-                // Removes only & < > " ' so that "R&D <v2>.docx" becomes "RD v2.docx". ToUpper
-                // does not change any of these five characters.
-                if (!"&<>\"'".Contains(c.ToString().ToUpper()))
+                // Removes only & < > " ' so that "R&D <v2>.docx" becomes "RD v2.docx".
+                if (!"&<>\"'".Contains(c.ToString()))
                     s += c.ToString();
             }
             return s;
